@@ -120,7 +120,7 @@ namespace MotorolaXRSeriesReader
 
         private void PurgeReaderTags()
         {
-            var cmd = string.Format("http://{0}/cgi_bin/dataProxy?oper=purgeAllTags&clean=1&events=1", IpAddress);
+            var cmd = string.Format("http://{0}/cgi-bin/dataProxy?oper=purgeAllTags&clean=1&events=1", IpAddress);
             HttpSend(cmd);
         }
 
@@ -139,7 +139,7 @@ namespace MotorolaXRSeriesReader
 
             MachineManager.OnDebugLogEvent(this, "ATTEMPTING READER REBOOT");
 
-            var restart = String.Format("http://{0}/cgi_bin/coreProxy?oper=shutdown&confirm=1&choice=1", IpAddress);
+            var restart = String.Format("http://{0}/cgi-bin/coreProxy?oper=shutdown&confirm=1&choice=1", IpAddress);
             HttpSend(restart);
             // Initialize runs right after the shutdown request. It logs in again, reapplies power
             // and clock, and creates a new stopped timer that StartHarvesting then arms.
