@@ -246,6 +246,7 @@ namespace MotorolaXRSeriesReader
             else
             {
                 ReaderOk = false;
+                _emptyTagLists = 0;
                 RebootReader();
             }
 
