@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Net;
 using System.Text;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using ValviVik.ATR.Hardware;
@@ -12,7 +13,7 @@ namespace MotorolaXRSeriesReader {
         HttpListener _listener;
         object _listenLocker = new object();
         ManualResetEvent _listenerWaiter = new ManualResetEvent(true);
-        public Dictionary<String, XRReader> _readers = new Dictionary<string, XRReader>();
+        public ConcurrentDictionary<String, XRReader> _readers = new ConcurrentDictionary<string, XRReader>();
 
         private XRListener() {
             _listener = new HttpListener();
@@ -42,7 +43,13 @@ namespace MotorolaXRSeriesReader {
                     while (_listener.IsListening) {
                         try {
                             var context = _listener.GetContext();
-                            HandleContext(context);
+                            try {
+                                HandleContext(context);
+                            } catch (Exception fail) {
+                                // A failed request, such as a reader that disconnects while the
+                                // acknowledgement is written, ends only that request.
+                                MachineManager.OnDebugLogEvent(GlobalListener, String.Format("XR LISTENER REQUEST FAILED: {0}", fail.Message));
+                            }
                         } catch {
                             //just exit 
                             break;

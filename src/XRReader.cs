@@ -74,7 +74,9 @@ namespace MotorolaXRSeriesReader
             // The timer is created stopped. StartHarvesting arms it with due time 0, so the first
             // poll happens at once and then every 250 ms.
             _pollingInterval = 250;
-            // timer turned off
+            // timer turned off; the one from an earlier Initialize is disposed first
+            if (_pollingTimer != null)
+                _pollingTimer.Dispose();
             _pollingTimer = new Timer(TimerCallBack, this, Timeout.Infinite, Timeout.Infinite);
             ReaderOk = success;
             return success;
@@ -191,7 +193,7 @@ namespace MotorolaXRSeriesReader
                         WebResponse.Close();
                     }
 
-                    catch { } //silently discard it
+                    catch { sb.Clear(); } //a partial body is discarded, so the send is tried again
 
                     finally
                     {
@@ -273,7 +275,7 @@ namespace MotorolaXRSeriesReader
         private bool LogInFirst(out string error)
         {
             Logout(out error);
-            var apiCall = string.Format("http://{0}/cgi-bin/loginProxy?oper=login&name={1}&pswd={2}", IpAddress, "admin", "admin");
+            var apiCall = string.Format("http://{0}/cgi-bin/loginProxy?oper=login&name={1}&pswd={2}", IpAddress, Uri.EscapeDataString(Properties.Settings.Default.UserName), Uri.EscapeDataString(Properties.Settings.Default.Password));
             error = string.Empty;
 
             var reply = this.HttpSend(apiCall);
@@ -696,7 +698,7 @@ namespace MotorolaXRSeriesReader
 
         public void DisposeLPR()
         {
-            XRListener.GlobalListener._readers.Remove(this.IpAddress);
+            XRListener.GlobalListener._readers.TryRemove(this.IpAddress, out _);
         }
         private readonly static DateTime UnixUniversal = DateTime.Parse("01/01/1970");
 

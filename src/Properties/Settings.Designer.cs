@@ -50,6 +50,30 @@ namespace MotorolaXRSeriesReader.Properties {
                 this["RequestTimeout"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("admin")]
+        public string UserName {
+            get {
+                return ((string)(this["UserName"]));
+            }
+            set {
+                this["UserName"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("admin")]
+        public string Password {
+            get {
+                return ((string)(this["Password"]));
+            }
+            set {
+                this["Password"] = value;
+            }
+        }
 
 		private static System.Collections.Generic.List<string> _browsables;
 
@@ -72,7 +96,7 @@ namespace MotorolaXRSeriesReader.Properties {
 		}
 
 		public bool IsMasked(string propertyName) {
-			return false;
+			return string.Equals(propertyName, "Password", StringComparison.InvariantCultureIgnoreCase);
 		}
 
 		private static System.Collections.Generic.List<string> BrowsableProperties() {

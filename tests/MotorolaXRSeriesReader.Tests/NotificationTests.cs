@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -32,6 +34,14 @@ namespace MotorolaXRSeriesReader.Tests
         public async Task NotificationsHandTagsOnUntilDisposed()
         {
             Assert.True(Reader.InitializeLPR(() => DateTime.Now));
+            // Readers that drop the connection before the acknowledgement is written leave the listener accepting.
+            for (var i = 0; i < 20; i++)
+            {
+                using (var dropped = new TcpClient("127.0.0.1", 722) { LingerState = new LingerOption(true, 0) })
+                {
+                    dropped.GetStream().Write(Encoding.ASCII.GetBytes("GET /notify HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n"));
+                }
+            }
             Device.AddTag("T1 -52 1,3 0");
             WaitFor(() => Lists.Any(l => l.Any(t => t.TagNumber == "T1")));
             using (var client = new HttpClient())

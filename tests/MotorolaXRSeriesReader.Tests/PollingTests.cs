@@ -12,7 +12,17 @@ namespace MotorolaXRSeriesReader.Tests
         [Fact]
         public void InitializeSetsTheReaderUpForPolling()
         {
-            Assert.True(Reader.Initialize());
+            Settings.Default.UserName = "operator";
+            Settings.Default.Password = "secret";
+            try
+            {
+                Assert.True(Reader.Initialize());
+            }
+            finally
+            {
+                Settings.Default.Reset();
+            }
+            Assert.Contains("oper=login&name=operator&pswd=secret", Sent());
             Assert.True(Reader.ReaderOk);
             for (var port = 1; port <= 4; port++)
             {
@@ -58,7 +68,8 @@ namespace MotorolaXRSeriesReader.Tests
         {
             Assert.True(Reader.Initialize());
             Reader.StartHarvesting();
-            WaitFor(() => Count("oper=shutdown") >= 2);
+            // Stopped once the second reboot has set the new timer polling, so no timer outlives the test.
+            WaitFor(() => Sent().Split("oper=shutdown").Skip(2).Any(p => p.Contains("oper=queryTags")));
             Reader.StopHarvesting();
 
             // Every reboot follows MAXEMPTYTAGLISTS + 1 empty reports, the first and the next.
