@@ -167,11 +167,11 @@ namespace MotorolaXRSeriesReader
 
                 var request = HttpWebRequest.Create(url);
                 request.Timeout = Properties.Settings.Default.RequestTimeout;
-                HttpWebResponse WebResponse = null;
+                HttpWebResponse webResponse = null;
 
                 try
                 {
-                    WebResponse = (HttpWebResponse)request.GetResponse();
+                    webResponse = (HttpWebResponse)request.GetResponse();
                 }
                 catch (Exception e)
                 {
@@ -180,25 +180,25 @@ namespace MotorolaXRSeriesReader
                 }
 
                 StringBuilder sb = new StringBuilder();
-                if (WebResponse != null)
+                if (webResponse != null)
                 {
-                    Stream HttpWebResponseStream = WebResponse.GetResponseStream();
+                    Stream responseStream = webResponse.GetResponseStream();
 
                     try
                     {
-                        int response_byte;
-                        while ((response_byte = HttpWebResponseStream.ReadByte()) != -1)
-                            sb.Append((char)response_byte);//doesn't support more than 8 bit characters
+                        int responseByte;
+                        while ((responseByte = responseStream.ReadByte()) != -1)
+                            sb.Append((char)responseByte);//doesn't support more than 8 bit characters
 
-                        WebResponse.Close();
+                        webResponse.Close();
                     }
 
                     catch { sb.Clear(); } //a partial body is discarded, so the send is tried again
 
                     finally
                     {
-                        if (HttpWebResponseStream != null)
-                            HttpWebResponseStream.Dispose();
+                        if (responseStream != null)
+                            responseStream.Dispose();
                     }
 
                 }
@@ -308,9 +308,9 @@ namespace MotorolaXRSeriesReader
                 // while no name is set yet.
                 if (string.IsNullOrEmpty(ReaderName))
                 {
-                    var pair = xmlDoc.Descendants(this.pair);
+                    var pair = xmlDoc.Descendants(pairName);
                     var zone = from o in pair
-                               select o.Attribute(readerName);
+                               select o.Attribute(zoneName);
                     var zoneAttrib = zone.FirstOrDefault();
                     if (zoneAttrib != null)
                     {
@@ -319,18 +319,18 @@ namespace MotorolaXRSeriesReader
                 }
 
                 var tagsFound = from o in xmlDoc.Descendants(tagName)
-                                select new { o, theEvent = o.Attribute(eventType) != null ? o.Attribute(eventType).Value : string.Empty }
+                                select new { o, theEvent = o.Attribute(eventName) != null ? o.Attribute(eventName).Value : string.Empty }
                                     into a
                                     select new
                                     {
                                         // Every Tag element must carry raw, rssi and RPL
                                         // attributes. The query is lazy and only runs inside the
                                         // foreach below.
-                                        TagNumber = a.o.Attribute(rawTag).Value,
+                                        TagNumber = a.o.Attribute(rawName).Value,
                                         Rssi = a.o.Attribute(rssiName).Value,
                                         Antenna = a.o.Attribute(antennaName).Value,
                                         a.theEvent,
-                                        TimeStamp = a.o.Attribute(time)
+                                        TimeStamp = a.o.Attribute(timeName)
                                     };
 
                 foreach (var tag in tagsFound)
@@ -355,25 +355,25 @@ namespace MotorolaXRSeriesReader
                     // timestamp.
                     DateTime readTime = DateTime.Now;
 
-                    RFIDTagInfo ait = new RFIDTagInfo(tag.TagNumber);
-                    ait.FirstSeen = readTime;
-                    ait.LastSeen = readTime;
+                    RFIDTagInfo tagInfo = new RFIDTagInfo(tag.TagNumber);
+                    tagInfo.FirstSeen = readTime;
+                    tagInfo.LastSeen = readTime;
                     foreach (var ant in antNumberList)
                     {
                         switch (ant)
                         {
                             case 2:
-                                ait.LastAntenna = 2;
-                                ait.Antenna2 = rssi; break;
+                                tagInfo.LastAntenna = 2;
+                                tagInfo.Antenna2 = rssi; break;
                             case 3:
-                                ait.LastAntenna = 3;
-                                ait.Antenna3 = rssi; break;
+                                tagInfo.LastAntenna = 3;
+                                tagInfo.Antenna3 = rssi; break;
                             case 4:
-                                ait.LastAntenna = 4;
-                                ait.Antenna4 = rssi; break;
+                                tagInfo.LastAntenna = 4;
+                                tagInfo.Antenna4 = rssi; break;
                             default:
-                                ait.LastAntenna = 1;
-                                ait.Antenna1 = rssi; break;
+                                tagInfo.LastAntenna = 1;
+                                tagInfo.Antenna1 = rssi; break;
                         }
                     }
 
@@ -383,17 +383,17 @@ namespace MotorolaXRSeriesReader
                     {
                         if (tag.theEvent == "0")
                         {
-                            tags.Add(ait);
+                            tags.Add(tagInfo);
                         }
                         else if (tag.theEvent == "2")
                         {
-                            tags.Add(ait);
+                            tags.Add(tagInfo);
                         }
 
                     }
                     else
                     {
-                        tags.Add(ait);
+                        tags.Add(tagInfo);
                     }
                 }
             }
@@ -703,13 +703,13 @@ namespace MotorolaXRSeriesReader
         private readonly static DateTime UnixUniversal = DateTime.Parse("01/01/1970");
 
         private readonly XName tagName = XName.Get("Tag");
-        private readonly XName rawTag = XName.Get("raw");
+        private readonly XName rawName = XName.Get("raw");
         private readonly XName rssiName = XName.Get("rssi");
         private readonly XName antennaName = XName.Get("RPL");
-        private readonly XName eventType = XName.Get("event");
-        private readonly XName time = XName.Get("time");
-        private readonly XName pair = XName.Get("Pair");
-        private readonly XName readerName = XName.Get("zone");
+        private readonly XName eventName = XName.Get("event");
+        private readonly XName timeName = XName.Get("time");
+        private readonly XName pairName = XName.Get("Pair");
+        private readonly XName zoneName = XName.Get("zone");
 
         private bool SetReaderTime(Func<DateTime> timeGetter, out string error)
         {
