@@ -133,7 +133,7 @@ namespace MotorolaXRSeriesReader {
                     reader.TagListChanged += RogueTagReader.RogueReport;
                 }
                 // QueryEvents runs on the pool so the accept loop returns to GetContext at once.
-                ThreadPool.QueueUserWorkItem(s => { var r = s as XRReader; if (r != null) { r.QueryEvents(); } return; }, reader);
+                ThreadPool.QueueUserWorkItem(s => { var r = s as XRReader; if (r != null) { r.QueryEvents(); } }, reader);
             } else {
                 MachineManager.OnDebugLogEvent(GlobalListener, String.Format("RESPONSE RECEIVED FROM UNKNOWN READER {0}", requestAddress));
             }

@@ -43,8 +43,7 @@ namespace MotorolaXRSeriesReader
                 IpAddress = Properties.Settings.Default.IpAddress;
 
             string reply = string.Empty;
-            var success = false;
-            success = this.LogInFirst(out reply);
+            var success = this.LogInFirst(out reply);
             if (success)
             {
                 SetTransmitPower(Properties.Settings.Default.Gain);
@@ -65,7 +64,7 @@ namespace MotorolaXRSeriesReader
             {
                 success = !string.IsNullOrEmpty(this.GetVersion());
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 success = false;
             }
@@ -84,7 +83,6 @@ namespace MotorolaXRSeriesReader
 
         private bool Logout(out string error)
         {
-            error = string.Empty;
             var apiCall = string.Format("http://{0}/cgi-bin/coreProxy?oper=logout", IpAddress);
             error = string.Empty;
 
@@ -300,7 +298,7 @@ namespace MotorolaXRSeriesReader
                 {
                     // A reply that is not valid XML yields an empty list, which the caller counts
                     // as an empty report.
-                    xmlDoc = XDocument.Parse(reply.ToString());
+                    xmlDoc = XDocument.Parse(reply);
                 }
                 catch { return tags; }
 
@@ -487,7 +485,7 @@ namespace MotorolaXRSeriesReader
             for (int i = 0; i < 5; i++)
             {
                 reply = this.HttpSend(apiCall, 1);
-                System.Threading.Thread.Sleep(5000);
+                Thread.Sleep(5000);
                 if (!string.IsNullOrEmpty(reply))
                     break;
             }
@@ -568,14 +566,13 @@ namespace MotorolaXRSeriesReader
             HttpSend(cmd);
         }
 
-        public void SetTransmitPower(int someValue)
+        public void SetTransmitPower(int value)
         {
             string error= string.Empty;
             // This method logs in and out on its own. That is why Initialize has to log in again
             // before setting the clock.
             if (!LogInFirst(out error))
                 return;
-            var value = someValue;
             // Power is clamped to 0..100, so 150 becomes 100 and -5 becomes 0.
             if (value > 100)
                 value = 100;
@@ -599,10 +596,8 @@ namespace MotorolaXRSeriesReader
 
         private void SetAntennaPower(int antenna, int power)
         {
-            var response = string.Empty;
-
             var cmd = string.Format("http://{0}/cgi-bin/consoleProxy?oper=addPort&port={1}&type=1&gain={2}", IpAddress, antenna, power);
-            response = this.HttpSend(cmd);
+            this.HttpSend(cmd);
 
         }
 

@@ -31,7 +31,7 @@ namespace ValviVik.ATR.MachineManagement.Hardware
         void PurgeTags();
         string ReaderName { get; set; }
         string IpAddress { get; set; }
-        void SetTransmitPower(int someValue);
+        void SetTransmitPower(int value);
         int GetTransmitPower();
         bool InitializeLPR(Func<DateTime> timeGetter);
         bool GetReaderInfo(out string info);
