@@ -429,7 +429,7 @@ namespace MotorolaXRSeriesReader
         {
 
             if (_pollingTimer != null)
-                _pollingTimer.Change(-1, -1);
+                _pollingTimer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         public void PurgeTags()
